@@ -77,7 +77,7 @@ public class PlayerControl : MonoBehaviour {
 	}
 	
 	public static int GetSensitivity() {
-		return PlayerPrefs.GetInt("sensitivity");
+		return PlayerPrefs.GetInt("sensitivity", 5);
 	}
 	
 	public static bool GetInverted() {
