@@ -16,8 +16,8 @@ public static class Levels {
 		GameObject player = awk("Player", "Player", new Vector3(-60, 1, -60));
 		GameObject enemy = awk("Enemy", "Enemy", new Vector3(60, 1, 60));
 		enemy.AddComponent<AIControl>();
-		wake(enemy);
 		wake(player);
+		wake(enemy);
 		wake(interactive<DataNode>("DataNode1", new Vector3(-60, 6, 99.5f), new Vector3(10, 12, 1)));
 		wake(interactive<DataNode>("DataNode2", new Vector3(-99.5f, 6, -60), new Vector3(1, 12, 10)));
 		GameObject alphaPrefab = GameObject.Prefab("Alpha", alpha);
@@ -45,8 +45,8 @@ public static class Levels {
 		enemy.AddComponent<AIControl>();
 		GameObject employer = box("Employer", null, awkLayer, new Vector3(-60, 1, 60), new Vector3(2, 2, 2));
 		employer.AddComponent<Target>();
-		wake(enemy);
 		wake(player);
+		wake(enemy);
 		wake(employer);
 		rig(player);
 		EndGame endGame = make("EndGame", null, Vector3.zero).AddComponent<EndGame>();

@@ -26,6 +26,10 @@ public class AlarmSpawner : MonoBehaviour {
 	
 	void Update() {
 		bool resting = movement.FSM.Current == Movement.State.Normal;
+		// The point is kept from the body's last rest: the body may already have left this frame.
+		if (resting && !isSpawning) {
+			spawnPoint = transform.position;
+		}
 		if (spawnIfPossible && spawnCooldownCharge == 1.0f) {
 			spawnIfPossible = false;
 			spawnCooldownCharge = 0.0f;
@@ -36,10 +40,6 @@ public class AlarmSpawner : MonoBehaviour {
 			}
 		} else {
 			spawnCooldownCharge = Mathf.Min(1.0f, spawnCooldownCharge + Time.deltaTime / cooldown);
-		}
-		// The body may already have left this frame, so the point is kept from its last rest.
-		if (resting && !isSpawning) {
-			spawnPoint = transform.position;
 		}
 	}
 	
