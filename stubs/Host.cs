@@ -65,7 +65,7 @@ namespace UnityEngine {
 			foreach (Routine r in routines.ToArray())
 				if (!r.owner.gameObject.activeInHierarchy)
 					routines.Remove(r);
-				else if (r.frame < frame && Time.time >= r.wake && !step(r))
+				else if (r.frame < frame && Time.time >= r.wake - 1e-4f && !step(r))
 					routines.Remove(r);
 			foreach (Rigidbody body in scene.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Rigidbody>()))
 				if (!body.isKinematic)

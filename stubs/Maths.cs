@@ -40,8 +40,6 @@ namespace UnityEngine {
 
 		internal N.Vector3 n { get { return new N.Vector3(x, y, z); } }
 		internal static Vector3 from(N.Vector3 v) { return new Vector3(v.X, v.Y, v.Z); }
-
-		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
 	}
 
 	public struct Vector2 {

@@ -50,6 +50,8 @@ public class Jobs : Game {
 	public void FlyingIntoARobotsHeadKillsItAndFliesOnButASurvivorBouncesTheFlyer() {
 		play();
 		Alpha robot = Alpha.All[0];
+		robot.GetComponent<NormalPathFinder>().Clear();
+		robot.GetComponent<NormalPathFinder>().enabled = false;
 		aim(robot.target.transform.position);
 		Program.Do("click");
 		until(() => robot.target.HP == 0);
@@ -177,17 +179,24 @@ public class Jobs : Game {
 	}
 	
 	[Fact]
-	public void ARobotThatSeesThePlayerStopsAndShootsHim() {
+	public void ARobotSeesOnlyInItsConeAndFiresASecondIntoTheChaseAfterItsWindUp() {
 		play();
 		Alpha robot = Alpha.All[0];
 		robot.transform.position = new Vector3(-60, 2, -20);
-		// Stopped and turned to face the player, the model with it.
 		robot.GetComponent<NormalPathFinder>().Clear();
-		robot.Face(-Vector3.forward, true);
-		robot.anim.transform.rotation = Quaternion.Euler(0, 180, 0);
+		foreach (float facing in new[] { 0f, 180f }) {
+			robot.Face(Quaternion.Euler(0, facing, 0) * Vector3.forward, true);
+			robot.anim.transform.rotation = Quaternion.Euler(0, facing, 0);
+			robot.GetComponent<NormalPathFinder>().ScheduleImmediateRepath();
+			Program.Do("wait 0");
+			Assert.Equal(facing == 0 ? Alpha.State.Normal : Alpha.State.Chase, robot.FSM.Current);
+		}
 		until(() => robot.FSM.Current == Alpha.State.Attacking);
 		Assert.False(robot.GetComponent<NormalPathFinder>().enabled);
-		until(() => hp.HP == 0);
+		wait(1.2f);
+		Assert.Equal(1, player.GetComponent<Target>().HP);
+		wait(0.1f);
+		Assert.Equal(0, player.GetComponent<Target>().HP);
 	}
 	
 	[Fact]

@@ -64,28 +64,9 @@ public class Rules : Game {
 	}
 	
 	[Fact]
-	public void ARobotSeesOnlyInItsConeAndFiresASecondIntoTheChaseAfterItsWindUp() {
-		play();
-		Alpha robot = Alpha.All[0];
-		robot.transform.position = new Vector3(-60, 2, -20);
-		robot.GetComponent<NormalPathFinder>().Clear();
-		foreach (float facing in new[] { 0f, 180f }) {
-			robot.Face(Quaternion.Euler(0, facing, 0) * Vector3.forward, true);
-			robot.anim.transform.rotation = Quaternion.Euler(0, facing, 0);
-			robot.GetComponent<NormalPathFinder>().ScheduleImmediateRepath();
-			Program.Do("wait 0");
-			Assert.Equal(facing == 0 ? Alpha.State.Normal : Alpha.State.Chase, robot.FSM.Current);
-		}
-		until(() => robot.FSM.Current == Alpha.State.Attacking);
-		wait(1.2f);
-		Assert.Equal(1, player.GetComponent<Target>().HP);
-		wait(0.1f);
-		Assert.Equal(0, player.GetComponent<Target>().HP);
-	}
-	
-	[Fact]
 	public void RigidbodyControllerStopsWithinOneUnitOfItsTarget() {
 		play();
+		wait(0.1f); // the first ground probe waits for 0.1 s of game time
 		GameObject body = new GameObject("body");
 		body.transform.position = new Vector3(-30, 2, -30);
 		body.AddComponent<Collider>().size = new Vector3(4, 4, 4);
