@@ -21,7 +21,6 @@ public class AlarmSpawner : MonoBehaviour {
 	
 	void Awake() {
 		movement = GetComponent<Movement>();
-		spawnPoint = transform.position;
 	}
 	
 	void Update() {
