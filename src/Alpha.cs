@@ -210,7 +210,7 @@ public class Alpha : MonoBehaviour {
 			RaycastHit hit;
 			// Seeing the prey in the cone counts only if this raycast reaches the prey first. Any
 			// miss clears visibleInCone below.
-			if (distance < 100.0f && Physics.Raycast(viewCone.position, diff, out hit, visibilityRadius, 0x1f00)) {
+			if (distance < visibilityRadius && Physics.Raycast(viewCone.position, diff, out hit, visibilityRadius, 0x1f00)) {
 				if (hit.collider.gameObject == prey) {
 					visibleOutsideCone = true;
 					return;
