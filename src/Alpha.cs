@@ -124,13 +124,13 @@ public class Alpha : MonoBehaviour {
 				FSM.Change(State.Attacking);
 			} else {
 				FSM.Change(State.Chase);
-				NavMeshHit ss;
+				NavMeshHit navHit;
 				// The prey's position is snapped to the nav mesh within 50 units. If no point is
 				// found, no path is set.
-				if (NavMesh.SamplePosition(prey.transform.position, out ss, 50.0f, -1)) {
+				if (NavMesh.SamplePosition(prey.transform.position, out navHit, 50.0f, -1)) {
 					pathed = true;
 					lastSpottedPrey = Time.time;
-					pathFinder.Go(ss.position);
+					pathFinder.Go(navHit.position);
 				}
 			}
 		} else if (FSM.Current == State.Chase) {
@@ -166,10 +166,10 @@ public class Alpha : MonoBehaviour {
 	/// </summary>
 	public void RandomWalk(int tries = 1) {
 		while (tries > 0) {
-			NavMeshHit ss;
+			NavMeshHit navHit;
 			float angle = Random.Range(0.0f, 2.0f * Mathf.PI);
-			if (NavMesh.SamplePosition(transform.position + new Vector3(Mathf.Cos(angle) * 100.0f, 0.0f, Mathf.Sin(angle) * 100.0f), out ss, 30.0f, -1)) {
-				pathFinder.Go(ss.position);
+			if (NavMesh.SamplePosition(transform.position + new Vector3(Mathf.Cos(angle) * 100.0f, 0.0f, Mathf.Sin(angle) * 100.0f), out navHit, 30.0f, -1)) {
+				pathFinder.Go(navHit.position);
 				if (pathFinder.isPathing) {
 					break;
 				}
@@ -264,8 +264,8 @@ public class Alpha : MonoBehaviour {
 					if (source.tag != "Player") {
 						UI.Instance.OnAlarmTrigger();
 						
-						GameObject highlH = (GameObject)Instantiate(highlighterPrefab);
-						highlH.transform.position = transform.position;
+						GameObject highlighter = (GameObject)Instantiate(highlighterPrefab);
+						highlighter.transform.position = transform.position;
 					}
 				} else {
 					if (source.tag != "Enemy") {
@@ -309,15 +309,15 @@ public class Alpha : MonoBehaviour {
 		
 		// A footstep plays when a foot crosses the threshold going backward in the model's local
 		// z, and only while moving.
-		bool fls = anim.transform.InverseTransformPoint(leftFoot.position).z > footThreshold;
-		bool frs = anim.transform.InverseTransformPoint(rightFoot.position).z > footThreshold;
+		bool footStateLeft = anim.transform.InverseTransformPoint(leftFoot.position).z > footThreshold;
+		bool footStateRight = anim.transform.InverseTransformPoint(rightFoot.position).z > footThreshold;
 		if (controller.mode != RigidbodyController.Mode.Stop) {
-			if ((lastFootStateLeft && !fls) || (lastFootStateRight && !frs)) {
+			if ((lastFootStateLeft && !footStateLeft) || (lastFootStateRight && !footStateRight)) {
 				AkSoundEngine.PostEvent(AK.EVENTS.PLAY_FOOTSTEP, gameObject);
 			}
 		}
-		lastFootStateLeft = fls;
-		lastFootStateRight = frs;
+		lastFootStateLeft = footStateLeft;
+		lastFootStateRight = footStateRight;
 		
 		anim.SetFloat("Vertical", controller.mode == RigidbodyController.Mode.Stop ? 0.0f : 1.0f, 0.15f, Time.deltaTime);
 		

@@ -7,7 +7,7 @@ public class Highlighter : MonoBehaviour {
 	public static List<Highlighter> All = new List<Highlighter>();
 	
 	void Awake() {
-		StartCoroutine(coroutine());
+		StartCoroutine(blinkCoroutine());
 		All.Add(this);
 	}
 	
@@ -15,7 +15,7 @@ public class Highlighter : MonoBehaviour {
 		All.Remove(this);
 	}
 	
-	private IEnumerator coroutine() {
+	private IEnumerator blinkCoroutine() {
 		// Stays for five seconds, then blinks 25 times at 0.1 s each, 2.5 s in all, before
 		// destroying itself.
 		yield return new WaitForSeconds(5.0f);

@@ -47,15 +47,15 @@ public class RigidbodyController : MonoBehaviour {
 	
 	private Vector3 accelerationForTargetVelocity(Vector3 targetVelocity) {
 		Vector3 v = rigidbody.velocity;
-		Vector3 al = targetVelocity - v;
+		Vector3 acceleration = targetVelocity - v;
 		// Clamp per axis, so a diagonal can reach max times sqrt 2; with defaults max is 0.5 / 0.1
 		// = 5.
 		float max = maxAcceleration / raycastInterval;
-		al.x = Mathf.Clamp(al.x, -max, max);
-		al.z = Mathf.Clamp(al.z, -max, max);
-		al.y = 0f;
+		acceleration.x = Mathf.Clamp(acceleration.x, -max, max);
+		acceleration.z = Mathf.Clamp(acceleration.z, -max, max);
+		acceleration.y = 0f;
 		// Smooths acceleration: 90% of the gap is closed each frame.
-		lastAcceleration += (al - lastAcceleration) * 0.9f;
+		lastAcceleration += (acceleration - lastAcceleration) * 0.9f;
 		
 		
 		return lastAcceleration;

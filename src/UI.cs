@@ -166,12 +166,12 @@ public class UI : MonoBehaviour {
 		dataNodeCounter.text = string.Format("[{0}/{1}]", dataNodeCount, dataNodeObjective);
 	}
 	
-	public void Mission(string[] obj) {
-		if (obj == null) {
+	public void Mission(string[] mission) {
+		if (mission == null) {
 			// The console always receives an array, never null.
-			obj = new string[0];
+			mission = new string[0];
 		}
-		consoleController.mission = obj;
+		consoleController.mission = mission;
 	}
 	
 	public void Mail(string[] mails) {
