@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using System;
 
 public class PlayerControl : MonoBehaviour {
 	

@@ -46,8 +46,7 @@ public class RigidbodyController : MonoBehaviour {
 	}
 	
 	private Vector3 accelerationForTargetVelocity(Vector3 targetVelocity) {
-		Vector3 v = rigidbody.velocity;
-		Vector3 acceleration = targetVelocity - v;
+		Vector3 acceleration = targetVelocity - rigidbody.velocity;
 		// Clamp per axis, so a diagonal can reach max times sqrt 2; with defaults max is 0.5 / 0.1
 		// = 5.
 		float max = maxAcceleration / raycastInterval;

@@ -182,7 +182,7 @@ public class UI : MonoBehaviour {
 	}
 
 	void onDamage(GameObject source) {
-		AkSoundEngine.PostEvent(AK.EVENTS.PLAY_HURT, control.player.gameObject);
+		AkSoundEngine.PostEvent(AK.EVENTS.PLAY_HURT, control.player);
 		damageTimer = damageTime;
 		noise.grainIntensityMin = normalNoiseMin * 5;
 		noise.grainIntensityMax = normalNoiseMax * 5;
@@ -402,8 +402,7 @@ public class UI : MonoBehaviour {
 		// Compares only the root renderer. If the root already matches, mismatched children are
 		// left unchanged.
 		if (r.enabled != show) {
-			var list = r.GetComponentsInChildren<Renderer>();
-			foreach (Renderer rr in list) {
+			foreach (Renderer rr in r.GetComponentsInChildren<Renderer>()) {
 				rr.enabled = show;
 			}
 		}

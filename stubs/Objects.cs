@@ -52,7 +52,6 @@ namespace UnityEngine {
 		public int layer;
 		public bool activeSelf { get; private set; }
 		public Transform transform { get; private set; }
-		public GameObject gameObject { get { return this; } }
 		internal List<Component> components = new List<Component>();
 		internal Func<GameObject> build;
 
