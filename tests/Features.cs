@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of the game, through the demo levels and typed input.</summary>
-public class Jobs : Game {
+/// <summary>One test a feature of the game, through the demo levels and typed input.</summary>
+public class Features : Game {
 	private PlayerControl control { get { return Camera.main.GetComponent<PlayerControl>(); } }
 	private Movement movement { get { return player.GetComponent<Movement>(); } }
 	private Target hp { get { return player.GetComponent<Target>(); } }
